@@ -317,8 +317,9 @@ namespace RdpManager.Ui
             ScaleTransform scale = new ScaleTransform(0.96, 0.96);
             element.RenderTransformOrigin = new Point(0.5, 0.5);
             element.RenderTransform = scale;
-            scale.BeginAnimation(ScaleTransform.ScaleXProperty, Tween(0.96, 1, 220));
-            scale.BeginAnimation(ScaleTransform.ScaleYProperty, Tween(0.96, 1, 220));
+            DoubleAnimation grow = Tween(0.96, 1, 220);
+            scale.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
+            scale.BeginAnimation(ScaleTransform.ScaleYProperty, grow);
             element.BeginAnimation(UIElement.OpacityProperty, Tween(0, 1, 220));
         }
 
