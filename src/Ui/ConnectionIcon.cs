@@ -37,8 +37,8 @@ namespace RdpManager.Ui
         private readonly TextBlock _letter;
         private readonly Image _image;
         /// <summary>
-        /// Counts download starts; each download keeps the value it began with and is ignored
-        /// unless that is still the latest when it finishes.
+        /// Counts refreshes; each download keeps the value it began with and is ignored unless
+        /// that is still the latest when it finishes.
         /// </summary>
         private int _loadToken;
 
@@ -116,6 +116,8 @@ namespace RdpManager.Ui
             // Clearing the source here means a skipped or failed download leaves the badge, not an
             // earlier picture.
             _image.Source = null;
+            // Every refresh moves the token forward, so no earlier download can show over it.
+            int token = ++_loadToken;
 
             string url = IconUrl == null ? "" : IconUrl.Trim();
             if (url.Length == 0) return;
@@ -134,8 +136,6 @@ namespace RdpManager.Ui
             if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) return;
             if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) return;
 
-            // Only refreshes that actually start a download move the token forward.
-            int token = ++_loadToken;
             var client = new WebClient();
             client.Headers[HttpRequestHeader.UserAgent] = "DragonRemoteDesktop/1.0";
             client.DownloadDataCompleted += delegate(object sender, DownloadDataCompletedEventArgs e)
