@@ -4,7 +4,6 @@
  */
 using System;
 using System.Windows;
-using RdpManager;
 using RdpManager.Ui;
 
 namespace RdpManager.Example

@@ -1,8 +1,6 @@
 /*
  * Lists results of a Windows PIN request. UnlockWindow treats Unavailable and Failed alike.
  */
-using System.Runtime.CompilerServices;
-
 namespace RdpManager.Services
 {
     public enum HelloResult

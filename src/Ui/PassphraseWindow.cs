@@ -5,21 +5,8 @@
  * the dialog with a true result, or calls Fail to show a message, shake the box at fault and put
  * focus back on it. Cancel or Escape closes with a false result and leaves Passphrase null.
  */
-using System.Collections.Concurrent;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Runtime.Serialization.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-using System.Windows.Threading;
-using System.Security;
-using System.Security.AccessControl;
-using System.Security.Principal;
-using WinFormsApp = System.Windows.Forms.Application;
 
 namespace RdpManager.Ui
 {

@@ -6,7 +6,6 @@
  * cancelled.
  */
 using System;
-using System.Runtime.Serialization.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
