@@ -29,32 +29,30 @@ namespace RdpManager.Ui
             switch (kind)
             {
                 case DialogKind.Success:
-                    iconPath = "M22 12 A10 10 0 1 1 2 12 A10 10 0 1 1 22 12 Z M8 12 L11 15 L16 9";
+                    iconPath = Icons.Success;
                     halo = Theme.ConnectSoft;
                     stroke = Theme.ConnectText;
                     break;
                 case DialogKind.Warning:
-                    iconPath = "M10.29 3.86 L1.82 18 A2 2 0 0 0 3.53 21 H20.47 A2 2 0 0 0 22.18 18 L13.71 3.86 A2 2 0 0 0 10.29 3.86 Z M12 9 V13 M12 17 H12.01";
+                    iconPath = Icons.Alert;
                     halo = Theme.WarnSoft;
                     stroke = Theme.Warn;
                     break;
                 case DialogKind.Error:
-                    iconPath = "M22 12 A10 10 0 1 1 2 12 A10 10 0 1 1 22 12 Z M15 9 L9 15 M9 9 L15 15";
+                    iconPath = Icons.Error;
                     halo = Theme.DangerSoft;
                     stroke = Theme.DangerText;
                     break;
                 // For Question, danger switches both the glyph and the colours to the danger set;
                 // the other kinds ignore danger.
                 case DialogKind.Question:
-                    iconPath = danger
-                        ? "M3 6 H21 M19 6 V20 A2 2 0 0 1 17 22 H7 A2 2 0 0 1 5 20 V6 M8 6 V4 A2 2 0 0 1 10 2 H14 A2 2 0 0 1 16 4 V6 M10 11 V17 M14 11 V17"
-                        : "M22 12 A10 10 0 1 1 2 12 A10 10 0 1 1 22 12 Z M12 16 V12 M12 8 H12.01";
+                    iconPath = danger ? Icons.Trash : Icons.Info;
                     halo = danger ? Theme.DangerSoft : Theme.AccentSoft;
                     stroke = danger ? Theme.DangerText : Theme.AccentText;
                     break;
                 // Any kind not listed above falls back to the accent colours and glyph.
                 default:
-                    iconPath = "M22 12 A10 10 0 1 1 2 12 A10 10 0 1 1 22 12 Z M12 16 V12 M12 8 H12.01";
+                    iconPath = Icons.Info;
                     halo = Theme.AccentSoft;
                     stroke = Theme.AccentText;
                     break;
@@ -92,7 +90,7 @@ namespace RdpManager.Ui
                 // With danger the confirm button reuses the danger badge's glyph and the Danger
                 // style; otherwise it gets its own glyph and the Primary style.
                 confirm = Theme.MakeButton(confirmText,
-                    danger ? "M3 6 H21 M19 6 V20 A2 2 0 0 1 17 22 H7 A2 2 0 0 1 5 20 V6 M8 6 V4 A2 2 0 0 1 10 2 H14 A2 2 0 0 1 16 4 V6 M10 11 V17 M14 11 V17" : "M20 6 L9 17 L4 12",
+                    danger ? Icons.Trash : Icons.Check,
                     danger ? ButtonKind.Danger : ButtonKind.Primary);
             }
             else

@@ -35,9 +35,7 @@ namespace RdpManager.Ui
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             var root = new StackPanel { Margin = new Thickness(34, 28, 34, 26) };
-            root.Children.Add(Theme.DialogHeader(
-                "M5 11 H19 A2 2 0 0 1 21 13 V20 A2 2 0 0 1 19 22 H5 A2 2 0 0 1 3 20 V13 A2 2 0 0 1 5 11 Z M7 11 V7 A5 5 0 0 1 17 7 V11",
-                title, hint));
+            root.Children.Add(Theme.DialogHeader(Icons.Lock, title, hint));
 
             var form = new StackPanel { Margin = new Thickness(0, 22, 0, 0), MaxWidth = 400 };
             form.Children.Add(Theme.Label("Passphrase"));
@@ -72,7 +70,7 @@ namespace RdpManager.Ui
             cancel.MinWidth = 120;
             cancel.Margin = new Thickness(0, 0, 10, 0);
             cancel.Click += (s, e) => { DialogResult = false; };
-            var accept = Theme.MakeButton("Continue", "M20 6 L9 17 L4 12", ButtonKind.Primary);
+            var accept = Theme.MakeButton("Continue", Icons.Check, ButtonKind.Primary);
             // IsDefault makes Enter in either box run Accept.
             accept.IsDefault = true;
             accept.MinWidth = 150;

@@ -108,7 +108,7 @@ namespace RdpManager.Ui
         {
             System.Windows.Controls.StackPanel panel = new System.Windows.Controls.StackPanel();
             panel.Margin = new System.Windows.Thickness(34, 28, 34, 26);
-            panel.Children.Add(Theme.DialogHeader("M5 11 H19 A2 2 0 0 1 21 13 V20 A2 2 0 0 1 19 22 H5 A2 2 0 0 1 3 20 V13 A2 2 0 0 1 5 11 Z M7 11 V7 A5 5 0 0 1 17 7 V11", setup ? "Create a PIN" : "Enter PIN", string.IsNullOrEmpty(note) ? (setup ? "Choose a 4–15 digit PIN to open " + AppInfo.Name + "." : "Enter your " + AppInfo.Name + " PIN.") : note));
+            panel.Children.Add(Theme.DialogHeader(Icons.Lock, setup ? "Create a PIN" : "Enter PIN", string.IsNullOrEmpty(note) ? (setup ? "Choose a 4–15 digit PIN to open " + AppInfo.Name + "." : "Enter your " + AppInfo.Name + " PIN.") : note));
             System.Windows.Controls.StackPanel fields = new System.Windows.Controls.StackPanel();
             fields.Margin = new System.Windows.Thickness(0, 22, 0, 0);
             fields.MaxWidth = 300;
@@ -154,7 +154,7 @@ namespace RdpManager.Ui
             {
                 this.DialogResult = false;
             };
-            System.Windows.Controls.Button ok = Theme.MakeButton(setup ? "Save PIN" : "Unlock", setup ? "M20 6 L9 17 L4 12" : "M5 11 H19 A2 2 0 0 1 21 13 V20 A2 2 0 0 1 19 22 H5 A2 2 0 0 1 3 20 V13 A2 2 0 0 1 5 11 Z M7 11 V7 A5 5 0 0 1 16.9 6", ButtonKind.Primary);
+            System.Windows.Controls.Button ok = Theme.MakeButton(setup ? "Save PIN" : "Unlock", setup ? Icons.Check : Icons.Unlock, ButtonKind.Primary);
             ok.IsDefault = true;
             ok.MinWidth = 150;
             // The checks run in order: format first, then a match with the confirm box, then save.

@@ -111,7 +111,7 @@ namespace RdpManager.Ui
         {
             System.Windows.Controls.StackPanel root = new System.Windows.Controls.StackPanel();
             root.Margin = new System.Windows.Thickness(34, 28, 34, 26);
-            root.Children.Add(Theme.DialogHeader("M12 22 C12 22 20 18 20 12 V5 L12 2 L4 5 V12 C4 18 12 22 12 22 Z", "Enter your MFA token", "FortiClient has the password and is connecting. Type the MFA token there. Remote Desktop starts when the VPN is up."));
+            root.Children.Add(Theme.DialogHeader(Icons.Shield, "Enter your MFA token", "FortiClient has the password and is connecting. Type the MFA token there. Remote Desktop starts when the VPN is up."));
             System.Windows.Controls.StackPanel statusRow = new System.Windows.Controls.StackPanel();
             statusRow.Orientation = System.Windows.Controls.Orientation.Horizontal;
             statusRow.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
