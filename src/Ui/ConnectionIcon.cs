@@ -99,7 +99,7 @@ namespace RdpManager.Ui
             // 36 that is a radius of round(10.8) = 11 and a font size of 14.4, which replaces the
             // 14 set in the constructor.
             double r = Math.Round(Math.Min(w, h) * 0.3);
-            Clip = new System.Windows.Media.RectangleGeometry(new Rect(0, 0, w, h), r, r);
+            Clip = new RectangleGeometry(new Rect(0, 0, w, h), r, r);
             _letter.FontSize = Math.Max(11, Math.Min(w, h) * 0.4);
         }
 
@@ -198,7 +198,7 @@ namespace RdpManager.Ui
                 (byte)(color.B + (255 - color.B) * 0.34));
             // Runs from the lighter tint at the top-left to the original colour at the
             // bottom-right.
-            var brush = new System.Windows.Media.LinearGradientBrush(start, color, new Point(0, 0), new Point(1, 1));
+            var brush = new LinearGradientBrush(start, color, new Point(0, 0), new Point(1, 1));
             brush.Freeze();
             return brush;
         }

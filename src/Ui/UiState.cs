@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 
 namespace RdpManager.Ui
@@ -17,7 +18,7 @@ namespace RdpManager.Ui
     /// back with the data contract serializer does not run this constructor, which is why
     /// EnsureLoaded still checks CollapsedGroups for null.
     /// </summary>
-    [System.Runtime.Serialization.DataContractAttribute()]
+    [DataContract]
     public class UiStateFile
     {
         public UiStateFile()
@@ -25,19 +26,11 @@ namespace RdpManager.Ui
             this.CollapsedGroups = new string[0];
         }
         
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public string[] CollapsedGroups
-        {
-            get;
-            set;
-        }
+        [DataMember]
+        public string[] CollapsedGroups { get; set; }
         
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public string Skin
-        {
-            get;
-            set;
-        }
+        [DataMember]
+        public string Skin { get; set; }
     }
     
     public static class UiState
@@ -45,7 +38,7 @@ namespace RdpManager.Ui
         
         private static readonly object Sync = new object();
         
-        private static System.Collections.Generic.HashSet<string> _collapsed;
+        private static HashSet<string> _collapsed;
         
         private static string _skin;
         
@@ -128,9 +121,9 @@ namespace RdpManager.Ui
                     {
                         // When no path was set, the folder is created before use, so Save can
                         // write there later.
-                        string dir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RdpManager");
+                        string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RdpManager");
                         Directory.CreateDirectory(dir);
-                        _path = System.IO.Path.Combine(dir, "ui.json");
+                        _path = Path.Combine(dir, "ui.json");
                     }
                     if (File.Exists(_path))
                     {

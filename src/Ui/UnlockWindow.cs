@@ -8,8 +8,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
-using RdpManager.Models;
+using System.Windows.Interop;
 using RdpManager.Services;
 
 namespace RdpManager.Ui
@@ -21,7 +20,7 @@ namespace RdpManager.Ui
         /// <summary>
         /// _host holds the spinner panel first, then the PIN panel once the Hello attempt ends.
         /// </summary>
-        private System.Windows.Controls.ContentControl _host;
+        private ContentControl _host;
         
         // Forces the lock card's state instead of the live branch; null means the normal state.
         internal bool? PreviewSetup = null;
@@ -32,19 +31,19 @@ namespace RdpManager.Ui
         /// </summary>
         public UnlockWindow()
         {
-            this.Title = "Unlock " + RdpManager.AppInfo.Name;
+            this.Title = "Unlock " + AppInfo.Name;
             Theme.PrepareDialog(this, 520);
-            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+            this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             // A lock screen hidden behind the window that launched the app would be no lock at all.
             this.ShowInTaskbar = true;
-            this._host = new System.Windows.Controls.ContentControl();
+            this._host = new ContentControl();
             this._host.Focusable = false;
             this._host.Content = StatusPanel("Unlocking with Windows PIN…");
             this.Content = this._host;
             this.Loaded += this.OnLoaded;
         }
         
-        private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+        private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // In preview mode the Hello prompt is skipped entirely and the PIN panel is shown in
             // the forced state.
@@ -53,7 +52,7 @@ namespace RdpManager.Ui
                 this._host.Content = PinPanel(this.PreviewSetup.Value, null);
                 return;
             }
-            IntPtr handle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr handle = new WindowInteropHelper(this).Handle;
             HelloResult result = WindowsHello.Request(handle);
             if (result == HelloResult.Verified)
             {
@@ -78,23 +77,23 @@ namespace RdpManager.Ui
             this._host.Content = PinPanel(setup, note);
         }
         
-        private static System.Windows.UIElement StatusPanel(string text)
+        private static UIElement StatusPanel(string text)
         {
-            System.Windows.Controls.StackPanel panel = new System.Windows.Controls.StackPanel();
-            panel.Margin = new System.Windows.Thickness(34, 30, 34, 30);
+            StackPanel panel = new StackPanel();
+            panel.Margin = new Thickness(34, 30, 34, 30);
             panel.Children.Add(Theme.LogoTile(72));
-            System.Windows.Controls.TextBlock title = Theme.Title("Unlock " + AppInfo.Name, 19);
-            title.Margin = new System.Windows.Thickness(0, 16, 0, 0);
+            TextBlock title = Theme.Title("Unlock " + AppInfo.Name, 19);
+            title.Margin = new Thickness(0, 16, 0, 0);
             panel.Children.Add(title);
-            System.Windows.Controls.StackPanel row = new System.Windows.Controls.StackPanel();
-            row.Orientation = System.Windows.Controls.Orientation.Horizontal;
-            row.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            row.Margin = new System.Windows.Thickness(0, 12, 0, 0);
-            System.Windows.FrameworkElement spinner = Theme.Spinner(16, Theme.Accent);
-            spinner.Margin = new System.Windows.Thickness(0, 0, 9, 0);
+            StackPanel row = new StackPanel();
+            row.Orientation = Orientation.Horizontal;
+            row.HorizontalAlignment = HorizontalAlignment.Center;
+            row.Margin = new Thickness(0, 12, 0, 0);
+            FrameworkElement spinner = Theme.Spinner(16, Theme.Accent);
+            spinner.Margin = new Thickness(0, 0, 9, 0);
             row.Children.Add(spinner);
-            System.Windows.Controls.TextBlock caption = Theme.Body(text);
-            caption.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            TextBlock caption = Theme.Body(text);
+            caption.VerticalAlignment = VerticalAlignment.Center;
             row.Children.Add(caption);
             panel.Children.Add(row);
             return panel;
@@ -104,57 +103,57 @@ namespace RdpManager.Ui
         /// The PIN panel has two modes. In setup mode it has a second confirm box and saves the
         /// PIN. Otherwise the OK button checks the entry against the stored PIN.
         /// </summary>
-        private System.Windows.UIElement PinPanel(bool setup, string note)
+        private UIElement PinPanel(bool setup, string note)
         {
-            System.Windows.Controls.StackPanel panel = new System.Windows.Controls.StackPanel();
-            panel.Margin = new System.Windows.Thickness(34, 28, 34, 26);
+            StackPanel panel = new StackPanel();
+            panel.Margin = new Thickness(34, 28, 34, 26);
             panel.Children.Add(Theme.DialogHeader(Icons.Lock, setup ? "Create a PIN" : "Enter PIN", string.IsNullOrEmpty(note) ? (setup ? "Choose a 4–15 digit PIN to open " + AppInfo.Name + "." : "Enter your " + AppInfo.Name + " PIN.") : note));
-            System.Windows.Controls.StackPanel fields = new System.Windows.Controls.StackPanel();
-            fields.Margin = new System.Windows.Thickness(0, 22, 0, 0);
+            StackPanel fields = new StackPanel();
+            fields.Margin = new Thickness(0, 22, 0, 0);
             fields.MaxWidth = 300;
             fields.Children.Add(Theme.Label("PIN"));
-            System.Windows.Controls.PasswordBox pin = new System.Windows.Controls.PasswordBox();
+            PasswordBox pin = new PasswordBox();
             Theme.StyleInput(pin);
-            pin.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            pin.HorizontalContentAlignment = HorizontalAlignment.Center;
             // MaxLength caps typing at 15 characters. Whether the entry is 4 to 15 digits is left
             // to AppLock.IsValidPin.
             pin.MaxLength = 15;
             fields.Children.Add(pin);
             // repeat stays null outside setup mode. The OK handler reads it only inside the setup
             // branch.
-            System.Windows.Controls.PasswordBox repeat = null;
+            PasswordBox repeat = null;
             if (setup)
             {
-                System.Windows.Controls.TextBlock label = Theme.Label("Confirm PIN");
-                label.Margin = new System.Windows.Thickness(0, 14, 0, 6);
+                TextBlock label = Theme.Label("Confirm PIN");
+                label.Margin = new Thickness(0, 14, 0, 6);
                 fields.Children.Add(label);
-                repeat = new System.Windows.Controls.PasswordBox();
+                repeat = new PasswordBox();
                 Theme.StyleInput(repeat);
-                repeat.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+                repeat.HorizontalContentAlignment = HorizontalAlignment.Center;
                 repeat.MaxLength = 15;
                 fields.Children.Add(repeat);
             }
             panel.Children.Add(fields);
-            System.Windows.Controls.TextBlock error = Theme.Body("");
+            TextBlock error = Theme.Body("");
             error.Foreground = Theme.DangerText;
-            error.FontWeight = System.Windows.FontWeights.SemiBold;
-            error.Margin = new System.Windows.Thickness(0, 14, 0, 0);
-            error.Visibility = System.Windows.Visibility.Collapsed;
+            error.FontWeight = FontWeights.SemiBold;
+            error.Margin = new Thickness(0, 14, 0, 0);
+            error.Visibility = Visibility.Collapsed;
             panel.Children.Add(error);
-            System.Windows.Controls.StackPanel actions = new System.Windows.Controls.StackPanel();
-            actions.Orientation = System.Windows.Controls.Orientation.Horizontal;
-            actions.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            actions.Margin = new System.Windows.Thickness(0, 22, 0, 0);
-            System.Windows.Controls.Button cancel = Theme.MakeButton("Cancel", null, ButtonKind.Ghost);
+            StackPanel actions = new StackPanel();
+            actions.Orientation = Orientation.Horizontal;
+            actions.HorizontalAlignment = HorizontalAlignment.Center;
+            actions.Margin = new Thickness(0, 22, 0, 0);
+            Button cancel = Theme.MakeButton("Cancel", null, ButtonKind.Ghost);
             // IsCancel lets Esc act as Cancel, and IsDefault below lets Enter act as OK.
             cancel.IsCancel = true;
             cancel.MinWidth = 120;
-            cancel.Margin = new System.Windows.Thickness(0, 0, 10, 0);
+            cancel.Margin = new Thickness(0, 0, 10, 0);
             cancel.Click += delegate
             {
                 this.DialogResult = false;
             };
-            System.Windows.Controls.Button ok = Theme.MakeButton(setup ? "Save PIN" : "Unlock", setup ? Icons.Check : Icons.Unlock, ButtonKind.Primary);
+            Button ok = Theme.MakeButton(setup ? "Save PIN" : "Unlock", setup ? Icons.Check : Icons.Unlock, ButtonKind.Primary);
             ok.IsDefault = true;
             ok.MinWidth = 150;
             // The checks run in order: format first, then a match with the confirm box, then save.
@@ -207,10 +206,10 @@ namespace RdpManager.Ui
         /// Reject shows the message, animates the offending box and puts the caret back in it for
         /// the next attempt.
         /// </summary>
-        private static void Reject(System.Windows.Controls.TextBlock error, string message, System.Windows.Controls.PasswordBox box)
+        private static void Reject(TextBlock error, string message, PasswordBox box)
         {
             error.Text = message;
-            error.Visibility = System.Windows.Visibility.Visible;
+            error.Visibility = Visibility.Visible;
             Theme.FadeIn(error, 200);
             Theme.Shake(box);
             box.Focus();

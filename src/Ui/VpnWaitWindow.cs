@@ -9,6 +9,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using System.Windows.Threading;
 using RdpManager.Services;
 
@@ -33,11 +34,11 @@ namespace RdpManager.Ui
         /// </summary>
         private readonly DateTime _deadline;
         
-        private System.Windows.Controls.TextBlock _status;
+        private TextBlock _status;
         
-        private System.Windows.Controls.Border _progress;
+        private Border _progress;
         
-        private System.Windows.Controls.Border _track;
+        private Border _track;
         
         /// <summary>
         /// PreviewOnly shows the layout with the countdown frozen. It does no polling, no focus
@@ -45,32 +46,28 @@ namespace RdpManager.Ui
         /// </summary>
         internal bool PreviewOnly;
         
-        [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint = "GetWindowLong")]
+        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
         private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
         
-        [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint = "SetWindowLong")]
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
         private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
         
         /// <summary>
         /// Both timeout and Cancel close with DialogResult false. Only timeout sets this to true.
         /// </summary>
-        public bool TimedOut
-        {
-            get;
-            private set;
-        }
+        public bool TimedOut { get; private set; }
         
         public VpnWaitWindow()
         {
             this.Title = "FortiClient VPN";
             Theme.PrepareDialog(this, 560);
-            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             // ShowActivated false, together with MakeNoActivate, keeps this dialog from taking
             // focus away from the FortiClient window where the token is typed.
             this.ShowActivated = false;
-            this._deadline = System.DateTime.UtcNow.AddSeconds(WaitSeconds);
-            this._timer = new System.Windows.Threading.DispatcherTimer();
-            this._timer.Interval = System.TimeSpan.FromMilliseconds(400);
+            this._deadline = DateTime.UtcNow.AddSeconds(WaitSeconds);
+            this._timer = new DispatcherTimer();
+            this._timer.Interval = TimeSpan.FromMilliseconds(400);
             this._timer.Tick += delegate
             {
                 this.Tick();
@@ -107,35 +104,35 @@ namespace RdpManager.Ui
             };
         }
         
-        private System.Windows.UIElement Build()
+        private UIElement Build()
         {
-            System.Windows.Controls.StackPanel root = new System.Windows.Controls.StackPanel();
-            root.Margin = new System.Windows.Thickness(34, 28, 34, 26);
+            StackPanel root = new StackPanel();
+            root.Margin = new Thickness(34, 28, 34, 26);
             root.Children.Add(Theme.DialogHeader(Icons.Shield, "Enter your MFA token", "FortiClient has the password and is connecting. Type the MFA token there. Remote Desktop starts when the VPN is up."));
-            System.Windows.Controls.StackPanel statusRow = new System.Windows.Controls.StackPanel();
-            statusRow.Orientation = System.Windows.Controls.Orientation.Horizontal;
-            statusRow.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            statusRow.Margin = new System.Windows.Thickness(0, 22, 0, 0);
-            System.Windows.FrameworkElement spinner = Theme.Spinner(16, Theme.Accent);
-            spinner.Margin = new System.Windows.Thickness(0, 0, 9, 0);
+            StackPanel statusRow = new StackPanel();
+            statusRow.Orientation = Orientation.Horizontal;
+            statusRow.HorizontalAlignment = HorizontalAlignment.Center;
+            statusRow.Margin = new Thickness(0, 22, 0, 0);
+            FrameworkElement spinner = Theme.Spinner(16, Theme.Accent);
+            spinner.Margin = new Thickness(0, 0, 9, 0);
             statusRow.Children.Add(spinner);
-            this._status = new System.Windows.Controls.TextBlock();
+            this._status = new TextBlock();
             this._status.Foreground = Theme.AccentText;
             this._status.FontSize = 13.5;
-            this._status.FontWeight = System.Windows.FontWeights.SemiBold;
-            this._status.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            this._status.FontWeight = FontWeights.SemiBold;
+            this._status.VerticalAlignment = VerticalAlignment.Center;
             statusRow.Children.Add(this._status);
             root.Children.Add(statusRow);
-            this._track = new System.Windows.Controls.Border();
+            this._track = new Border();
             this._track.Height = 6;
-            this._track.CornerRadius = new System.Windows.CornerRadius(3);
+            this._track.CornerRadius = new CornerRadius(3);
             this._track.Background = Theme.SurfaceAlt;
-            this._track.Margin = new System.Windows.Thickness(0, 12, 0, 0);
+            this._track.Margin = new Thickness(0, 12, 0, 0);
             this._track.MaxWidth = 360;
-            this._progress = new System.Windows.Controls.Border();
-            this._progress.CornerRadius = new System.Windows.CornerRadius(3);
+            this._progress = new Border();
+            this._progress.CornerRadius = new CornerRadius(3);
             this._progress.Background = Theme.AccentGradient;
-            this._progress.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            this._progress.HorizontalAlignment = HorizontalAlignment.Left;
             this._track.Child = this._progress;
             // ActualWidth is zero until layout runs, so the bar is sized again whenever the
             // track's width becomes known or changes.
@@ -144,11 +141,11 @@ namespace RdpManager.Ui
                 this.ShowRemaining();
             };
             root.Children.Add(this._track);
-            System.Windows.Controls.Button cancel = Theme.MakeButton("Cancel", null, ButtonKind.Ghost);
+            Button cancel = Theme.MakeButton("Cancel", null, ButtonKind.Ghost);
             cancel.IsCancel = true;
             cancel.MinWidth = 130;
-            cancel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            cancel.Margin = new System.Windows.Thickness(0, 22, 0, 0);
+            cancel.HorizontalAlignment = HorizontalAlignment.Center;
+            cancel.Margin = new Thickness(0, 22, 0, 0);
             cancel.Click += delegate
             {
                 this._timer.Stop();
@@ -174,7 +171,7 @@ namespace RdpManager.Ui
                 this.DialogResult = true;
                 return;
             }
-            if (System.DateTime.UtcNow >= this._deadline)
+            if (DateTime.UtcNow >= this._deadline)
             {
                 this.TimedOut = true;
                 this._timer.Stop();
@@ -189,12 +186,12 @@ namespace RdpManager.Ui
             // Example: with 45.7 s left and a 360 px track, the text reads "45s left" because the
             // cast truncates. The bar is 360 × 45.7 / 180 ≈ 91 px wide. Once the deadline passes,
             // both clamp at 0.
-            double left = System.Math.Max(0, (this._deadline - System.DateTime.UtcNow).TotalSeconds);
+            double left = Math.Max(0, (this._deadline - DateTime.UtcNow).TotalSeconds);
             this._status.Text = "Waiting for VPN… " + (int)left + "s left";
             // Before layout the width is 0, so the bar is left unsized rather than set to 0 width.
             if (this._track.ActualWidth > 0)
             {
-                this._progress.Width = System.Math.Max(0, this._track.ActualWidth * left / WaitSeconds);
+                this._progress.Width = Math.Max(0, this._track.ActualWidth * left / WaitSeconds);
             }
         }
         
@@ -204,7 +201,7 @@ namespace RdpManager.Ui
         /// </summary>
         private void MakeNoActivate()
         {
-            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
+            WindowInteropHelper helper = new WindowInteropHelper(this);
             int WS_EX_NOACTIVATE = 2 << 26;
             int ex = GetWindowLong(helper.Handle, -20);
             SetWindowLong(helper.Handle, -20, ex | WS_EX_NOACTIVATE);
