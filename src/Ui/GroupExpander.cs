@@ -164,7 +164,7 @@ namespace RdpManager.Ui {
         static ControlTemplate BuildTemplate() {
             ControlTemplate template = new ControlTemplate(typeof(Expander));
 
-            FrameworkElementFactory stack = new FrameworkElementFactory(typeof(DockPanel));
+            FrameworkElementFactory dock = new FrameworkElementFactory(typeof(DockPanel));
 
             FrameworkElementFactory toggle = new FrameworkElementFactory(typeof(ToggleButton));
             toggle.Name = "HeaderSite";
@@ -190,9 +190,9 @@ namespace RdpManager.Ui {
             content.SetBinding(ContentPresenter.ContentProperty,
                 new Binding("Content") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
 
-            stack.AppendChild(toggle);
-            stack.AppendChild(content);
-            template.VisualTree = stack;
+            dock.AppendChild(toggle);
+            dock.AppendChild(content);
+            template.VisualTree = dock;
             return template;
         }
     }
