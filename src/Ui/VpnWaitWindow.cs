@@ -202,7 +202,7 @@ namespace RdpManager.Ui
         private void MakeNoActivate()
         {
             WindowInteropHelper helper = new WindowInteropHelper(this);
-            int WS_EX_NOACTIVATE = 2 << 26;
+            const int WS_EX_NOACTIVATE = 0x08000000;
             int ex = GetWindowLong(helper.Handle, -20);
             SetWindowLong(helper.Handle, -20, ex | WS_EX_NOACTIVATE);
         }
