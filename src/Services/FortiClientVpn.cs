@@ -6,18 +6,19 @@
 using System;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 
 namespace RdpManager.Services
 {
     public static class FortiClientVpn
     {
-        [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint = "IsIconic")]
+        [DllImport("user32.dll", EntryPoint = "IsIconic")]
         private static extern bool IsIconic(IntPtr hWnd);
 
-        [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint = "ShowWindow")]
+        [DllImport("user32.dll", EntryPoint = "ShowWindow")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
-        [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint = "SetForegroundWindow")]
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         /// <summary>
